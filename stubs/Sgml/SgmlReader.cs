@@ -33,6 +33,13 @@ namespace Sgml
 			html.OptionOutputAsXml = true;
 			html.Load(_InputStream);
 			HtmlNode root = html.DocumentNode.SelectSingleNode("*");
+			// Entities such as &nbsp; become the characters they stand for, which the XML output
+			// escapes where it must.
+			foreach (HtmlNode node in root.DescendantsAndSelf())
+			{
+				if (node.NodeType == HtmlNodeType.Text)
+				{ ((HtmlTextNode)node).Text = HtmlEntity.DeEntitize(node.InnerText); }
+			}
 			StringWriter writer = new StringWriter();
 			root.WriteTo(writer);
 			return writer.ToString();
