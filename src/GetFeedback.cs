@@ -41,7 +41,8 @@ namespace eBayFeedbackViewer
 		/// <summary>
 		/// Counts pages requested but not yet parsed. Incremented after each BeginGetResponse and
 		/// decremented only when a page parses without throwing. When it reaches zero, the totals
-		/// are counted and the member is marked Ready.
+		/// are counted and the member is marked Ready. Each new download starts it afresh, so a
+		/// page that failed in an earlier download does not hold up the next.
 		/// </summary>
 		private static int _PendingRequests = 0;
 
@@ -53,6 +54,7 @@ namespace eBayFeedbackViewer
 			// The feedback list is cleared before page 1 is requested, because later pages append
 			// to it.
 			Member.Feedback.Clear();
+			_PendingRequests = 0;
 			StartRequest(Member, 1);
 		}
 
@@ -235,8 +237,9 @@ namespace eBayFeedbackViewer
 
 				doc.RemoveAll();
 				doc = null;
-				// The count drops only when parsing succeeds. A page that throws leaves the count
-				// above zero, so the finishing block below does not run for that member.
+				// The count drops only when parsing succeeds. A page that throws, or an unknown
+				// member, leaves the count above zero until the next download starts it afresh,
+				// so the finishing block below does not run for that member.
 				_PendingRequests--;
 			}
 			catch (Exception ex)
