@@ -14,7 +14,7 @@ namespace eBayFeedbackViewer
 		{
 			get { return _DateFormat; }
 		}
-		private static string _DateFormat = "yyyy-MM-dd hh:mm";
+		private static string _DateFormat = "yyyy-MM-dd HH:mm";
 		
 		#region Assembly Properties
 		/// <summary>

@@ -85,8 +85,9 @@ namespace eBayFeedbackViewer
 
         void frmMain_Closed(object sender, EventArgs e)
         {
-            // A maximized window is saved as Normal, so only minimized survives a restart.
-            Global.Settings.MainFormSettings.WindowState = (WindowState == FormWindowState.Minimized ? FormWindowState.Minimized : FormWindowState.Normal);
+            // A minimized window is saved as Normal, so the program never starts hidden; a
+            // maximized one survives a restart.
+            Global.Settings.MainFormSettings.WindowState = (WindowState == FormWindowState.Minimized ? FormWindowState.Normal : WindowState);
             // Switching back to Normal before reading the bounds makes the saved size and position
             // the restored ones rather than the minimized or maximized ones.
             WindowState = FormWindowState.Normal;
@@ -515,8 +516,8 @@ namespace eBayFeedbackViewer
 			foreach (FeedbackItem fbItem in fbCollection)
 			{
 				// The check runs before the add, so with MaxListItems of 100 rows are added for
-				// iCnt 0 through 100, giving 101 rows before the note appears.
-				if (iCnt > Global.Settings.AppSettings.MaxListItems)
+				// iCnt 0 through 99, giving 100 rows before the note appears.
+				if (iCnt >= Global.Settings.AppSettings.MaxListItems)
 				{
 					// Appends to the text the caller set, so GetStatusBarText has to run before
 					// PopulateListView.
