@@ -75,6 +75,9 @@ namespace eBayFeedbackViewer
 				{
 					reader = new StreamReader(FilePath);
 					Settings mySettings = (Settings)Serialiser.Deserialize(reader);
+					// The serializer adds the stored members through MemberCollection.Add, which
+					// puts each on top, so the order is turned back to newest first.
+					mySettings.AppSettings.Members.Reverse();
 					MainFormSettings = mySettings.MainFormSettings;
 					AppSettings = mySettings.AppSettings;
 					success = true;
