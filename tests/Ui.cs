@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -11,9 +12,8 @@ using eBayFeedbackViewer;
 namespace eBayFeedbackViewer.Tests
 {
 	/// <summary>
-	/// Runs Global.MainForm on a UI thread of its own, as Global.Main does, after saving the
-	/// settings it starts with, and points the program's web requests at the stand-in feedback
-	/// site.
+	/// Runs Global.MainForm on a UI thread of its own, as Global.Main does, and points the
+	/// program's web requests at the stand-in feedback site.
 	/// </summary>
 	public static class Ui
 	{
@@ -38,23 +38,10 @@ namespace eBayFeedbackViewer.Tests
 			new Thread(() => FeedbackSite.Program.Serve(listener)) { IsBackground = true }.Start();
 			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
 
-			Settings saved = new Settings();
-			saved.MainFormSettings.Width = 700;
-			saved.MainFormSettings.Height = 400;
-			saved.MainFormSettings.Left = 10;
-			saved.MainFormSettings.Top = 20;
-			saved.MainFormSettings.TreeViewWidth = 260;
-			saved.MainFormSettings.ColumnWidths.Add(150);
-			saved.AppSettings.FeedbackPerPage = 4;
-			MemberItem stored = new MemberItem();
-			stored.UserID = "storedmember";
-			stored.FeedbackScore = "42";
-			stored.Location = "Ireland";
-			saved.AppSettings.Members.Add(stored);
-			MemberItem newest = new MemberItem();
-			newest.UserID = "newestmember";
-			saved.AppSettings.Members.Add(newest);
-			saved.Save();
+			// Settings.xml is left out, so the program starts with the defaults, and a download
+			// takes more than one page.
+			File.Delete(SettingsPath);
+			Global.Settings.AppSettings.FeedbackPerPage = 4;
 
 			ManualResetEvent shown = new ManualResetEvent(false);
 			Thread thread = new Thread(() =>
@@ -67,6 +54,14 @@ namespace eBayFeedbackViewer.Tests
 			thread.IsBackground = true;
 			thread.Start();
 			shown.WaitOne(30000);
+		}
+
+		/// <summary>
+		/// Where Settings keeps its file.
+		/// </summary>
+		public static string SettingsPath
+		{
+			get { return (string)typeof(Settings).GetProperty("FilePath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(new Settings()); }
 		}
 
 		public static T Run<T>(Func<T> func)
@@ -114,14 +109,21 @@ namespace eBayFeedbackViewer.Tests
 			timer.Start();
 		}
 
+		/// <summary>
+		/// Reads a private field of the owner or of a class it derives from.
+		/// </summary>
 		public static T Get<T>(object owner, string name)
 		{
-			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+			for (Type type = owner.GetType(); ; type = type.BaseType)
+			{
+				FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+				if (field != null) return (T)field.GetValue(owner);
+			}
 		}
 
-		public static object Call(object owner, string name, params object[] args)
+		public static object Call(Type type, object owner, string name, params object[] args)
 		{
-			return owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, args);
+			return type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, args);
 		}
 	}
 }
