@@ -39,8 +39,9 @@ namespace eBayFeedbackViewer
 		}
 		
 		/// <summary>
-		/// Counts pages requested but not yet parsed. Incremented after each BeginGetResponse and
-		/// decremented only when a page parses without throwing. When it reaches zero, the totals
+		/// Counts pages requested but not yet parsed. Incremented before each BeginGetResponse and
+		/// decremented only when a page parses without throwing, both atomically, as the pages
+		/// are read on pool threads. When it reaches zero, the totals
 		/// are counted and the member is marked Ready. Each new download starts it afresh, so a
 		/// page that failed in an earlier download does not hold up the next.
 		/// </summary>
@@ -82,8 +83,10 @@ namespace eBayFeedbackViewer
 				System.Threading.Thread.Sleep(100);
 				// The state object carries both the request, which EndGetResponse needs, and the
 				// member, which the callback fills.
+				// Counted before it is sent, so a quick reply can't bring the count to zero while
+				// a page is still to come.
+				System.Threading.Interlocked.Increment(ref _PendingRequests);
 				request.BeginGetResponse(new AsyncCallback(RespCallback), new aSyncResultState(request, Member));
-				_PendingRequests++;
 			}
 			catch (Exception ex)
 			{
@@ -154,6 +157,7 @@ namespace eBayFeedbackViewer
 			int start;
 			int end;
 			string result = "";
+			int pending = -1;
 			start = ResultString.IndexOf(startToken);
 			if (start == -1)
 			{
@@ -240,14 +244,14 @@ namespace eBayFeedbackViewer
 				// The count drops only when parsing succeeds. A page that throws, or an unknown
 				// member, leaves the count above zero until the next download starts it afresh,
 				// so the finishing block below does not run for that member.
-				_PendingRequests--;
+				pending = System.Threading.Interlocked.Decrement(ref _PendingRequests);
 			}
 			catch (Exception ex)
 			{
 				Global.ShowErrorMsg(new Exception("Method ReadResult Failed.", ex));
 			}
 
-			if (_PendingRequests == 0)
+			if (pending == 0)
 			{
 				Global.MainForm.statusBar1.Text = "Finished: " + Member.Feedback.Count.ToString() + " Feedbacks loaded.";
 				Member.CountFeedback();
