@@ -44,16 +44,26 @@ namespace eBayFeedbackViewer.Tests
 			Global.Settings.AppSettings.FeedbackPerPage = 4;
 
 			ManualResetEvent shown = new ManualResetEvent(false);
+			Exception failure = null;
 			Thread thread = new Thread(() =>
 			{
-				_Form = Global.MainForm;
-				_Form.Shown += (s, e) => shown.Set();
-				Application.Run(_Form);
+				try
+				{
+					frmMain form = Global.MainForm;
+					form.Shown += (s, e) => { _Form = form; shown.Set(); };
+					Application.Run(form);
+				}
+				catch (Exception ex)
+				{
+					failure = ex;
+					shown.Set();
+				}
 			});
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.IsBackground = true;
 			thread.Start();
 			shown.WaitOne(30000);
+			if (_Form == null) throw new InvalidOperationException("The main window did not show.", failure);
 		}
 
 		/// <summary>
