@@ -119,7 +119,7 @@ namespace eBayFeedbackViewer.Tests
 			Assert.Equal("oakbarrel (98.7%)", Ui.Run(() => Tree.Nodes[0].Text));
 			Assert.Equal("Overall Score: 150", Ui.Run(() => Tree.Nodes[0].Nodes[0].Nodes[0].Text));
 			Assert.Equal("Last Month|Last 6 Months|Last 12 Months|All Time", Ui.Run(() => string.Join("|", Tree.Nodes[0].Nodes[1].Nodes.Cast<TreeNode>().Select(n => n.Text))));
-			Assert.Equal("Positive: 7", Ui.Run(() => Node(3, 2).Text));
+			Assert.Equal("Positive: 7|Neutral: 2", Ui.Run(() => Node(3, 2).Text + "|" + Node(3, 3).Text));
 			// The last month's ratings are listed, with the date on a 24-hour clock.
 			Assert.Equal(4, Ui.Run(() => List.Items.Count));
 			Assert.Contains(DateTime.Today.AddDays(-2).ToString("yyyy-MM-dd") + " 21:54", Ui.Run(() => Column(6)));
@@ -325,7 +325,7 @@ namespace eBayFeedbackViewer.Tests
 		[Fact]
 		public void UpdateLauncherRunsMsiexecOnThePathWithoutItsQuotesAndExits()
 		{
-			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(Global).Assembly.Location + "\" \"/u=/tmp/\\\"new\\\"setup.msi\"");
+			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(Global).Assembly.Location + "\" \"/u=\\\"/tmp/new setup.msi\\\"\"");
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
 			using (Process program = Process.Start(start))
@@ -333,7 +333,7 @@ namespace eBayFeedbackViewer.Tests
 				string output = program.StandardOutput.ReadToEnd();
 				Assert.True(program.WaitForExit(30000));
 				Assert.Equal(0, program.ExitCode);
-				Assert.Equal("msiexec /i \"/tmp/newsetup.msi\"", output.Trim());
+				Assert.Equal("msiexec /i \"/tmp/new setup.msi\"", output.Trim());
 			}
 		}
 	}
