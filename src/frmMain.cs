@@ -474,7 +474,7 @@ namespace eBayFeedbackViewer
 					AddTVNode("Buyers: " + sStatus, tnList, ImgX.Stats);
 					AddTVNode("Sellers: " + sStatus, tnList, ImgX.Stats);
 					AddTVNode("Positive: " + sStatus, tnList, ImgX.Positive);
-					AddTVNode("Neural: " + sStatus, tnList, ImgX.Neutral);
+					AddTVNode("Neutral: " + sStatus, tnList, ImgX.Neutral);
 					AddTVNode("Negative: " + sStatus, tnList, ImgX.Negative);
 				}
 				else
@@ -489,7 +489,7 @@ namespace eBayFeedbackViewer
                         FeedbackCollection.FromType.Seller;
 					AddTVNode("Positive: " + Item.RecentRating[i].Positive, tnList, ImgX.Positive).Tag =
                         FeedbackCollection.RatingType.Positive;
-					AddTVNode("Neural: " + Item.RecentRating[i].Neutral, tnList, ImgX.Neutral).Tag =
+					AddTVNode("Neutral: " + Item.RecentRating[i].Neutral, tnList, ImgX.Neutral).Tag =
                         FeedbackCollection.RatingType.Neutral;
 					AddTVNode("Negative: " + Item.RecentRating[i].Negative, tnList, ImgX.Negative).Tag =
                         FeedbackCollection.RatingType.Negative;
