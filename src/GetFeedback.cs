@@ -41,9 +41,9 @@ namespace eBayFeedbackViewer
 		/// <summary>
 		/// Counts pages requested but not yet parsed. Incremented before each BeginGetResponse and
 		/// decremented only when a page parses without throwing, both atomically, as the pages
-		/// are read on pool threads. When it reaches zero, the totals
-		/// are counted and the member is marked Ready. Each new download starts it afresh, so a
-		/// page that failed in an earlier download does not hold up the next.
+		/// are read on pool threads. When it reaches zero, the totals are counted and the member
+		/// is marked Ready. Each new download starts it afresh, so a page that failed in an
+		/// earlier download does not hold up the next.
 		/// </summary>
 		private static int _PendingRequests = 0;
 
