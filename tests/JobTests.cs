@@ -223,23 +223,28 @@ namespace eBayFeedbackViewer.Tests
 		}
 
 		/// <summary>
-		/// Clicks Clear History and answers its question; returns the question.
+		/// Does what opens a message box and answers it; returns the message.
 		/// </summary>
-		private static string ClearHistory(DialogResult answer)
+		private static string AnswerMessageBox(DialogResult answer, Action opening)
 		{
-			string question = null;
+			string message = null;
 			Ui.Run(() =>
 			{
 				Ui.Answer(open =>
 				{
 					if (!open.GetType().Name.Equals("MessageBoxForm")) return false;
-					question = Ui.Get<string>(open, "msgbox_text");
+					message = Ui.Get<string>(open, "msgbox_text");
 					open.DialogResult = answer;
 					return true;
 				});
-				Ui.Get<Button>(Form, "butClear").PerformClick();
+				opening();
 			});
-			return question;
+			return message;
+		}
+
+		private static string ClearHistory(DialogResult answer)
+		{
+			return AnswerMessageBox(answer, () => Ui.Get<Button>(Form, "butClear").PerformClick());
 		}
 
 		[Fact]
@@ -302,18 +307,8 @@ namespace eBayFeedbackViewer.Tests
 		{
 			Settings settings = new Settings();
 			File.WriteAllText(Ui.SettingsPath, "not a settings file");
-			string message = null;
-			bool loaded = Ui.Run(() =>
-			{
-				Ui.Answer(open =>
-				{
-					if (!open.GetType().Name.Equals("MessageBoxForm")) return false;
-					message = Ui.Get<string>(open, "msgbox_text");
-					open.DialogResult = DialogResult.No;
-					return true;
-				});
-				return settings.Load();
-			});
+			bool loaded = true;
+			string message = AnswerMessageBox(DialogResult.No, () => loaded = settings.Load());
 			File.Delete(Ui.SettingsPath);
 			Assert.False(loaded);
 			Assert.StartsWith("Run time error:\r\n\r\nError Message:\r\nMethod 'Settings.Load' failed.\r\nThere is an error in XML document", message);
