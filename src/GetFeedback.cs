@@ -161,7 +161,7 @@ namespace eBayFeedbackViewer
 			start = ResultString.IndexOf(startToken);
 			if (start == -1)
 			{
-				Global.MainForm.statusBar1.Text = "Error: Unable to load feedback for user: " + Member.UserID;
+				ShowStatus("Error: Unable to load feedback for user: " + Member.UserID);
 				return;
 			}
 			// end holds a length measured from start, so the Substring below keeps the text from
@@ -237,7 +237,7 @@ namespace eBayFeedbackViewer
 					}
 				}
 
-				Global.MainForm.statusBar1.Text = "Loaded feedback: " + GetPercentageComplete(Member.Feedback.Count, pages[3]) + "% complete.";
+				ShowStatus("Loaded feedback: " + GetPercentageComplete(Member.Feedback.Count, pages[3]) + "% complete.");
 
 				doc.RemoveAll();
 				doc = null;
@@ -253,12 +253,20 @@ namespace eBayFeedbackViewer
 
 			if (pending == 0)
 			{
-				Global.MainForm.statusBar1.Text = "Finished: " + Member.Feedback.Count.ToString() + " Feedbacks loaded.";
+				ShowStatus("Finished: " + Member.Feedback.Count.ToString() + " Feedbacks loaded.");
 				Member.CountFeedback();
 				Member.Feedback.Status = FeedbackCollection.CollectionStatus.Ready;
 				
 				Global.MainForm.ApplyMemberItem(Member);
 			}
+		}
+
+		/// <summary>
+		/// Sets the status bar text on the UI thread, as the pages are read on pool threads.
+		/// </summary>
+		private static void ShowStatus(string Text)
+		{
+			Global.MainForm.statusBar1.BeginInvoke(new System.Windows.Forms.MethodInvoker(delegate { Global.MainForm.statusBar1.Text = Text; }));
 		}
 
 		private static string GetPercentageComplete(int loaded, string maxPage)
