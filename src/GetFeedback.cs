@@ -40,10 +40,10 @@ namespace eBayFeedbackViewer
 		
 		/// <summary>
 		/// Counts pages requested but not yet parsed. Incremented before each BeginGetResponse and
-		/// decremented only when a page parses without throwing, both atomically, as the pages
-		/// are read on pool threads. When it reaches zero, the totals are counted and the member
-		/// is marked Ready. Each new download starts it afresh, so a page that failed in an
-		/// earlier download does not hold up the next.
+		/// decremented when a page is parsed or fails, both atomically, as the pages are read on
+		/// pool threads. When it reaches zero, the totals are counted and the member is marked
+		/// Ready. Each new download starts it afresh, so an unknown member in an earlier download
+		/// does not hold up the next.
 		/// </summary>
 		private static int _PendingRequests = 0;
 
@@ -114,6 +114,16 @@ namespace eBayFeedbackViewer
 			catch (Exception ex)
 			{
 				Global.ShowErrorMsg(new Exception("Method RespCallback failed.", ex));
+				// A page that could not be read counts as done as well, so the download still
+				// finishes with the pages that came.
+				if (System.Threading.Interlocked.Decrement(ref _PendingRequests) == 0)
+				{
+					MemberItem member = ((aSyncResultState)Result.AsyncState).MemberItem;
+					ShowStatus("Finished: " + member.Feedback.Count.ToString() + " Feedbacks loaded.");
+					member.CountFeedback();
+					member.Feedback.Status = FeedbackCollection.CollectionStatus.Ready;
+					Global.MainForm.ApplyMemberItem(member);
+				}
 			}
 			finally
 			{
@@ -241,15 +251,14 @@ namespace eBayFeedbackViewer
 
 				doc.RemoveAll();
 				doc = null;
-				// The count drops only when parsing succeeds. A page that throws, or an unknown
-				// member, leaves the count above zero until the next download starts it afresh,
-				// so the finishing block below does not run for that member.
-				pending = System.Threading.Interlocked.Decrement(ref _PendingRequests);
 			}
 			catch (Exception ex)
 			{
 				Global.ShowErrorMsg(new Exception("Method ReadResult Failed.", ex));
 			}
+			// A page that throws counts as done too. Only an unknown member, which returns above,
+			// leaves the count above zero until the next download starts it afresh.
+			pending = System.Threading.Interlocked.Decrement(ref _PendingRequests);
 
 			if (pending == 0)
 			{

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -126,11 +128,28 @@ namespace eBayFeedbackViewer.Tests
 		}
 
 		[Fact]
-		public void GetFeedbackForAnUnknownNameReportsItAndALaterDownloadFinishes()
+		public void GetFeedbackReportsAnUnknownNameOrAnUnreachableSiteAndStillFinishes()
 		{
 			ClickGetFeedback("nosuchmember");
 			Assert.True(Ui.WaitFor(() => Form.statusBar1.Text == "Error: Unable to load feedback for user: nosuchmember"));
 			Assert.Equal(3, Load("fernleaf").Feedback.Count);
+
+			TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+			closed.Start();
+			closed.Stop();
+			IWebProxy site = WebRequest.DefaultWebProxy;
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+			try
+			{
+				AnswerMessageBox(DialogResult.No, () => ClickGetFeedback("oakbarrel"));
+				// The failed page still counts as done, so the download finishes with no ratings.
+				Assert.True(Ui.WaitFor(() => Global.Settings.AppSettings.Members["oakbarrel"].Feedback.Status == FeedbackCollection.CollectionStatus.Ready
+					&& Tree.Nodes[0].Text == "oakbarrel ()" && Node(3, 2).Text == "Positive: 0"));
+			}
+			finally
+			{
+				WebRequest.DefaultWebProxy = site;
+			}
 		}
 
 		[Fact]
