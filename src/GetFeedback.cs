@@ -210,6 +210,9 @@ namespace eBayFeedbackViewer
 				// The query matches rows with a 16-pixel icon, which are ratings, and the cells
 				// around a bold "Reply", which are replies. Document order puts each reply right
 				// after its rating.
+				// Pages are parsed on several pool threads at once, so each page's ratings and
+				// replies go into the list together.
+				lock (Member.Feedback.SyncRoot)
 				foreach (XmlNode node in doc.SelectNodes("//tr[td/img/@width='16'] | //b[. = 'Reply']/..")) 
 				{
 					if (node.LocalName.Equals("td")) 
