@@ -193,8 +193,8 @@ namespace eBayFeedbackViewer
 				((System.Xml.XmlReader)sgml).Close();
 				sgml = null;
 
-				// A "From" header cell means the page lists feedback left by this member. Without
-				// one, the page is feedback the member received.
+				// A "From" header cell, naming who left each rating, means the page lists feedback
+				// this member received. Without one, the page is feedback the member left.
 				FeedbackCollection.ActionType action = GetNodeValue(doc.FirstChild, "//td[. = 'From']").Equals(string.Empty) ? 
 					FeedbackCollection.ActionType.Left : FeedbackCollection.ActionType.Received;
 				result = GetNodeValue(doc.FirstChild , "//td[contains(.,'Page')]");
