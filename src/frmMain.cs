@@ -580,6 +580,8 @@ namespace eBayFeedbackViewer
 
         void DelegateMethod(MemberItem Item)
 		{
+			// The list and status bar then read the member that the tree shows.
+			_SelectedMember = Item;
 			PopulateTreeView(Item);
 		}
 
