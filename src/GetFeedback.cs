@@ -167,7 +167,6 @@ namespace eBayFeedbackViewer
 			int start;
 			int end;
 			string result = "";
-			int pending = -1;
 			start = ResultString.IndexOf(startToken);
 			if (start == -1)
 			{
@@ -261,7 +260,7 @@ namespace eBayFeedbackViewer
 			}
 			// A page that throws counts as done too. Only an unknown member, which returns above,
 			// leaves the count above zero until the next download starts it afresh.
-			pending = System.Threading.Interlocked.Decrement(ref _PendingRequests);
+			int pending = System.Threading.Interlocked.Decrement(ref _PendingRequests);
 
 			if (pending == 0)
 			{
