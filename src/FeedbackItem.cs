@@ -152,7 +152,7 @@ namespace eBayFeedbackViewer
 		}
 		#endregion
 
-		#region IComparable [C¥‡½q
+		#region IComparable
 		/// <summary>
 		/// The comparison is reversed (other against this) so that ArrayList.Sort gives newest
 		/// first. For example, dates 1 Jan and 5 Jan sort as 5 Jan, then 1 Jan.
