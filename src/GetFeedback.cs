@@ -189,7 +189,7 @@ namespace eBayFeedbackViewer
 			{
 				sgml.InputStream = new StringReader(ResultString);
 				doc.LoadXml(sgml.ReadOuterXml());
-				((System.Xml.XmlReader)sgml).Close();
+				sgml.Close();
 				sgml = null;
 
 				// A "From" header cell, naming who left each rating, means the page lists feedback
@@ -333,7 +333,7 @@ namespace eBayFeedbackViewer
 			{
 				sgml.InputStream = new StringReader(ResultString);
 				doc.LoadXml(sgml.ReadOuterXml());
-				((System.Xml.XmlReader)sgml).Close();
+				sgml.Close();
 				sgml = null;
 
 				Member.BidRetractions = GetNodeValue(doc.FirstChild , ("//td[contains(.,'Retraction')][last()]"));
