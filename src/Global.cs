@@ -42,9 +42,9 @@ namespace eBayFeedbackViewer
 			{
 				if (_AssemblyTitle == null)
 				{
-					// Get the file version for the notice
-					AssemblyTitleAttribute asmName = (AssemblyTitleAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0];
-					_AssemblyTitle = asmName.Title.ToString();
+					// Get the assembly title for the window caption and message boxes
+					AssemblyTitleAttribute titleAttribute = (AssemblyTitleAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0];
+					_AssemblyTitle = titleAttribute.Title;
 				}
 				return _AssemblyTitle;
 			}
