@@ -572,13 +572,13 @@ namespace eBayFeedbackViewer
 		{
             // BeginInvoke runs the update on the thread that owns the control, so this can be
             // called from a fetch thread. It returns before the tree is rebuilt.
-            lvDetails.BeginInvoke(new MyDelegate(DelegateMethod), new object[] { Item });
+            lvDetails.BeginInvoke(new MemberItemHandler(ShowMemberItem), new object[] { Item });
 
 		}
 
-		private delegate void MyDelegate(MemberItem Item);
+		private delegate void MemberItemHandler(MemberItem Item);
 
-        void DelegateMethod(MemberItem Item)
+        void ShowMemberItem(MemberItem Item)
 		{
 			// The list and status bar then read the member that the tree shows.
 			_SelectedMember = Item;
