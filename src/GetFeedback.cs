@@ -101,15 +101,12 @@ namespace eBayFeedbackViewer
 		private static void RespCallback(IAsyncResult Result)
 		{
 			StreamReader streamReader = null;
-			string resultString = null;
 			try
 			{
-				aSyncResultState myState = ((aSyncResultState)Result.AsyncState);
-				WebRequest myRequest = myState.Request;
+				aSyncResultState myState = (aSyncResultState)Result.AsyncState;
 				// The body is always decoded as UTF-8 whatever the response header says.
-				streamReader = new StreamReader((myRequest.EndGetResponse(Result)).GetResponseStream(), System.Text.Encoding.UTF8);
-				resultString = streamReader.ReadToEnd();
-				ReadResult(resultString, myState.MemberItem);
+				streamReader = new StreamReader(myState.Request.EndGetResponse(Result).GetResponseStream(), System.Text.Encoding.UTF8);
+				ReadResult(streamReader.ReadToEnd(), myState.MemberItem);
 			}
 			catch (Exception ex)
 			{
@@ -129,7 +126,6 @@ namespace eBayFeedbackViewer
 			{
 				if (streamReader != null)
 					streamReader.Close();
-				resultString = string.Empty;
 			}
 		}
 
